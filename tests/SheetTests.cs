@@ -39,9 +39,9 @@ public class SheetTests : IDisposable
         return Sheet.Controls[0].Controls.OfType<T>().First(c => c.Text == Text || c.Name == Text);
     }
 
-    static string Value(string Sql)
+    static string Value(string Sql, params object[] Parameters)
     {
-        return Convert.ToString(DAP.GetFieldValue(User.HostName, Sql));
+        return Convert.ToString(DAP.GetFieldValue(User.HostName, Sql, Parameters));
     }
 
     // 逐个回答弹出的消息框，记下其文字
@@ -92,7 +92,7 @@ public class SheetTests : IDisposable
             Assert.Equal("阿莫西林胶囊,盒,盒,1,0.25g*24粒,合格,广州,阿莫西林,胶囊剂,白云山制药,国药准字H44021351,阴凉,50.0000,24,3",
                 string.Join(",", new[] { "Name", "Unit", "UnitName", "UnitRef", "Spec", "Grade", "Origion", "GenericName", "MediType", "Production", "Approve", "StoreCondition", "PackageRef", "Expiration", "Quantity" }.Select(c => Row[c])));
             Sheet.Save(false);
-            Assert.Equal("阿莫西林胶囊", Value("select Name from SplSheet where SheetID = '" + Row["SheetID"] + "'"));
+            Assert.Equal("阿莫西林胶囊", Value("select Name from SplSheet where SheetID = @SheetID", "@SheetID", Row["SheetID"]));
         }
     }
 
@@ -131,30 +131,19 @@ public class SheetTests : IDisposable
         }
     }
 
-    [Fact]
-    public void SupplierAuditMarksSheetAndSupplier()
+    [Theory]
+    [InlineData("GSP首营企业审批表", "S1", "select concat_ws(',', IsAudit, IsFirst, AuditDate = curdate()) from Supplier where SupplierID = '2001'", "1,0,1")]
+    [InlineData("GSP首营品种审批表", "P1", "select concat_ws(',', IsAudit, IsFirst) from Product where ProductID = '1002'", "1,0")]
+    public void AuditMarksSheetAndItsSupplierOrProduct(string SheetName, string SheetID, string Sql, string Expected)
     {
-        using (Business.Sheet.Sheet Sheet = Open("GSP首营企业审批表", "S1"))
+        using (Business.Sheet.Sheet Sheet = Open(SheetName, SheetID))
         {
             Answer(DialogResult.Yes, DialogResult.OK);
             Find<Button>(Sheet, "审核").PerformClick();
             Assert.Equal(new[] { "您确定要审核吗？", "审核完成" }, Texts);
-            Assert.Equal("1," + User.Name, Value("select concat_ws(',', IsAudit, AuditOperator) from GSP首营企业审批表 where SheetID = 'S1'"));
-            Assert.Equal("1,0," + User.Date, Value("select concat_ws(',', IsAudit, IsFirst, AuditDate) from Supplier where SupplierID = '2001'"));
-            Assert.Equal(true, ((DataRowView)Sheet.BindingContext[Sheet.DataSet, "GSP首营企业审批表"].Current)["IsAudit"]);
-        }
-    }
-
-    [Fact]
-    public void ProductAuditMarksSheetAndProduct()
-    {
-        using (Business.Sheet.Sheet Sheet = Open("GSP首营品种审批表", "P1"))
-        {
-            Answer(DialogResult.Yes, DialogResult.OK);
-            Find<Button>(Sheet, "审核").PerformClick();
-            Assert.Equal(new[] { "您确定要审核吗？", "审核完成" }, Texts);
-            Assert.Equal("1," + User.Name, Value("select concat_ws(',', IsAudit, AuditOperator) from GSP首营品种审批表 where SheetID = 'P1'"));
-            Assert.Equal("1,0", Value("select concat_ws(',', IsAudit, IsFirst) from Product where ProductID = '1002'"));
+            Assert.Equal("1," + User.Name, Value("select concat_ws(',', IsAudit, AuditOperator) from " + SheetName + " where SheetID = @SheetID", "@SheetID", SheetID));
+            Assert.Equal(Expected, Value(Sql));
+            Assert.Equal(true, ((DataRowView)Sheet.BindingContext[Sheet.DataSet, SheetName].Current)["IsAudit"]);
         }
     }
 
@@ -195,7 +184,7 @@ public class SheetTests : IDisposable
             Find<Button>(Sheet, "入账").PerformClick();
             Assert.Equal(new[] { "您确定要入账吗？", "入账成功" }, Texts);
             Assert.Equal("维生素C片", Line["Name"]);
-            Assert.Equal("True", Value("select IsAcc from BatNoSheet where SheetID = '" + Line["SheetID"] + "'"));
+            Assert.Equal("True", Value("select IsAcc from BatNoSheet where SheetID = @SheetID", "@SheetID", Line["SheetID"]));
             Assert.Equal("2027-01-31,2024-02-01,1", Value("select concat_ws(',', ExpiryDate, ProductionDate, IsStop) from ProductBatNoBalance where ProductID = '1003' and BatNo = '2311'"));
             Assert.Equal("2027-01-31,2024-02-01,1", Value("select concat_ws(',', ExpiryDate, ProductionDate, IsStop) from StorehouseBatNoBalance where ProductID = '1003' and BatNo = '2311'"));
             Assert.Equal("2311,2027-01,2024-02-01", Value("select concat_ws(',', BatNo, ExpiryDate, ProductionDate) from OutSheetDetail where ID = 'D5'"));
