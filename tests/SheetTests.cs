@@ -39,6 +39,14 @@ public class SheetTests : IDisposable
         return Sheet.Controls[0].Controls.OfType<T>().First(c => c.Text == Text || c.Name == Text);
     }
 
+    // 像在表格的新行里输入那样，加一行并返回它
+    static DataRowView NewRow(Business.Sheet.Sheet Sheet, string DataMember)
+    {
+        CurrencyManager Manager = (CurrencyManager)Sheet.BindingContext[Sheet.DataSet, DataMember];
+        Manager.AddNew();
+        return (DataRowView)Manager.Current;
+    }
+
     static string Value(string Sql, params object[] Parameters)
     {
         return Convert.ToString(DAP.GetFieldValue(User.HostName, Sql, Parameters));
@@ -83,9 +91,7 @@ public class SheetTests : IDisposable
     {
         using (Business.Sheet.Sheet Sheet = Open("SplSheet", null))
         {
-            CurrencyManager Manager = (CurrencyManager)Sheet.BindingContext[Sheet.DataSet, "SplSheet"];
-            Manager.AddNew();
-            DataRowView Row = (DataRowView)Manager.Current;
+            DataRowView Row = NewRow(Sheet, "SplSheet");
             Row["ProductID"] = "1001";
             Row["UnitQuantity"] = 3;
             Guid.Parse(Row["SheetID"].ToString());
@@ -101,15 +107,12 @@ public class SheetTests : IDisposable
     {
         using (Business.Sheet.Sheet Sheet = Open("SplSheet", null))
         {
-            CurrencyManager Manager = (CurrencyManager)Sheet.BindingContext[Sheet.DataSet, "SplSheet"];
-            Manager.AddNew();
-            DataRowView Row = (DataRowView)Manager.Current;
+            DataRowView Row = NewRow(Sheet, "SplSheet");
             Row["ProductID"] = "1001";
             Row["UnitQuantity"] = 2;
             Row["UnitName"] = "件";
             Assert.Equal("50.0000,100.0000", Row["UnitRef"] + "," + Row["Quantity"]);
-            Manager.AddNew();
-            Row = (DataRowView)Manager.Current;
+            Row = NewRow(Sheet, "SplSheet");
             Row["ProductID"] = "9999";
             Assert.Equal(DBNull.Value, Row["Name"]);
         }
@@ -166,13 +169,10 @@ public class SheetTests : IDisposable
     {
         using (Business.Sheet.Sheet Sheet = Open("BatNoSheet", null))
         {
-            CurrencyManager Manager = (CurrencyManager)Sheet.BindingContext[Sheet.DataSet, "BatNoSheet"];
-            Manager.AddNew();
-            ((DataRowView)Manager.Current)["IsAcc"] = false;
-            Manager.EndCurrentEdit();
-            CurrencyManager Lines = (CurrencyManager)Sheet.BindingContext[Sheet.DataSet, "BatNoSheet.Relation"];
-            Lines.AddNew();
-            DataRowView Line = (DataRowView)Lines.Current;
+            DataRowView Row = NewRow(Sheet, "BatNoSheet");
+            Row["IsAcc"] = false;
+            Row.EndEdit();
+            DataRowView Line = NewRow(Sheet, "BatNoSheet.Relation");
             Line["ProductID"] = "1003";
             Line["BatNo"] = "2301";
             Line["NewBatNo"] = "2311";
