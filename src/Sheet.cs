@@ -73,7 +73,7 @@ namespace Business.Sheet
 
             if (e.Column.ColumnName == "ProductID")
             {
-                string filter = "ProductID = '" + e.ProposedValue + "'";
+                string filter = "ProductID = '" + Convert.ToString(e.ProposedValue).Replace("'", "''") + "'";
                 try
                 {
                     if (currDate.Columns.Contains("Name")) e.Row["Name"] = GetTableValue("Product", "Name", filter);
@@ -146,7 +146,7 @@ namespace Business.Sheet
         /// </summary>
         public string GetStorehouseBatNo(string ProductID, string BatNo)
         {
-            object obj = DAP.GetFieldValue(Business.Sys.User.HostName, "GetBatNo(" + ProductID + "," + BatNo + ")");
+            object obj = DAP.GetFieldValue(Business.Sys.User.HostName, "GetBatNo(@ProductID, @BatNo)", "@ProductID", ProductID, "@BatNo", BatNo);
             string ss = obj.ToString();
             return ss;
         }
@@ -185,7 +185,7 @@ namespace Business.Sheet
 
                 //StorehouseBatNoBalance
                 DataTable dt = DataSet.Tables["StorehouseBatNoBalance"];
-                DataRow[] drArry = dt.Select("ProductID='" + ProductID + "' and StorehouseID='" + Storehouse + "'");
+                DataRow[] drArry = dt.Select("ProductID='" + ProductID.Replace("'", "''") + "' and StorehouseID='" + Storehouse.Replace("'", "''") + "'");
 
                 ComboBoxSender.Items.Clear();
                 //combox 绑定                  
@@ -470,12 +470,14 @@ namespace Business.Sheet
             string[] FinalTableNameList = null;
             try
             {
-                FileStream fs = new FileStream(FilePath,System.IO.FileMode.Open,System.IO.FileAccess.Read);
-                StreamReader str = new StreamReader(fs,System.Text.Encoding.Default);
-                while(str.Peek()>=0)
+                using (FileStream fs = new FileStream(FilePath,System.IO.FileMode.Open,System.IO.FileAccess.Read))
+                using (StreamReader str = new StreamReader(fs,System.Text.Encoding.Default))
                 {
-                    s = str.ReadLine().Trim();
-                    if (s!="") TableNameArrayList.Add(s);
+                    while(str.Peek()>=0)
+                    {
+                        s = str.ReadLine().Trim();
+                        if (s!="") TableNameArrayList.Add(s);
+                    }
                 }
                 FinalTableNameList = new string[TableNameArrayList.Count];
                 for(int i =0;i<TableNameArrayList.Count;i++)
@@ -494,7 +496,8 @@ namespace Business.Sheet
         {
             try
             {
-                BatNoChange (GetTableNameList(FilePath));
+                string[] TableNameList = GetTableNameList(FilePath);
+                if (TableNameList != null) BatNoChange (TableNameList);
 
             }
             catch (Exception E)

@@ -209,7 +209,7 @@ public class SheetTests : IDisposable
     {
         using (Business.Sheet.Sheet Sheet = Open("BatNoSheet", "B1"))
         {
-            Answer(DialogResult.OK, DialogResult.Yes, DialogResult.OK);
+            Answer(DialogResult.OK);
             Sheet.BatNoChangeMain("Missing.Txt");
             Assert.StartsWith("读取文件时出错", Texts[0]);
             Assert.Equal("0,0", Value("select concat_ws(',', IsAcc, (select count(*) from StorehouseBatNoBalance where BatNo = '2312')) from BatNoSheet where SheetID = 'B1'"));
@@ -255,6 +255,7 @@ public class SheetTests : IDisposable
             Assert.Equal("2402", Sheet.GetStorehouseBatNo("1001", "2402"));
             Assert.Equal("2401", Sheet.GetStorehouseBatNo("1001", "24"));
             Assert.Equal("", Sheet.GetStorehouseBatNo("1001", "9"));
+            Assert.Equal("", Sheet.GetStorehouseBatNo("1001", "024"));
         }
     }
 }
