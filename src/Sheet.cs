@@ -60,7 +60,7 @@ namespace Business.Sheet
 
         public override void GuidColumnChanged(object sender, DataColumnChangeEventArgs e)
         {
-            DataTable currDate = (DataTable)sender;
+            DataTable currTable = (DataTable)sender;
             if (bGuidColumnChangFlag) return;
 
             bGuidColumnChangFlag = true;
@@ -76,20 +76,20 @@ namespace Business.Sheet
                 string filter = "ProductID = '" + Convert.ToString(e.ProposedValue).Replace("'", "''") + "'";
                 try
                 {
-                    if (currDate.Columns.Contains("Name")) e.Row["Name"] = GetTableValue("Product", "Name", filter);
-                    if (currDate.Columns.Contains("Unit")) e.Row["Unit"] = GetTableValue("Product", "Unit", filter);
-                    if (currDate.Columns.Contains("UnitName")) e.Row["UnitName"] = GetTableValue("Product", "Unit", filter);
-                    if (currDate.Columns.Contains("UnitRef")) e.Row["UnitRef"] = 1;
-                    if (currDate.Columns.Contains("Spec")) e.Row["Spec"] = GetTableValue("Product", "Spec", filter);
-                    if (currDate.Columns.Contains("Grade")) e.Row["Grade"] = GetTableValue("Product", "Grade", filter);
-                    if (currDate.Columns.Contains("Origion")) e.Row["Origion"] = GetTableValue("Product", "Origion", filter);
-                    if (currDate.Columns.Contains("GenericName")) e.Row["GenericName"] = GetTableValue("Product", "GenericName", filter);
-                    if (currDate.Columns.Contains("MediType")) e.Row["MediType"] = GetTableValue("Product", "MediType", filter);
-                    if (currDate.Columns.Contains("Production")) e.Row["Production"] = GetTableValue("Product", "Production", filter);
-                    if (currDate.Columns.Contains("Approve")) e.Row["Approve"] = GetTableValue("Product", "Approve", filter);
-                    if (currDate.Columns.Contains("StoreCondition")) e.Row["StoreCondition"] = GetTableValue("Product", "StoreCondition", filter);
-                    if (currDate.Columns.Contains("PackageRef")) e.Row["PackageRef"] = GetTableValue("Product", "PackageRef", filter);
-                    if (currDate.Columns.Contains("Expiration")) e.Row["Expiration"] = GetTableValue("Product", "Expiration", filter);
+                    if (currTable.Columns.Contains("Name")) e.Row["Name"] = GetTableValue("Product", "Name", filter);
+                    if (currTable.Columns.Contains("Unit")) e.Row["Unit"] = GetTableValue("Product", "Unit", filter);
+                    if (currTable.Columns.Contains("UnitName")) e.Row["UnitName"] = GetTableValue("Product", "Unit", filter);
+                    if (currTable.Columns.Contains("UnitRef")) e.Row["UnitRef"] = 1;
+                    if (currTable.Columns.Contains("Spec")) e.Row["Spec"] = GetTableValue("Product", "Spec", filter);
+                    if (currTable.Columns.Contains("Grade")) e.Row["Grade"] = GetTableValue("Product", "Grade", filter);
+                    if (currTable.Columns.Contains("Origion")) e.Row["Origion"] = GetTableValue("Product", "Origion", filter);
+                    if (currTable.Columns.Contains("GenericName")) e.Row["GenericName"] = GetTableValue("Product", "GenericName", filter);
+                    if (currTable.Columns.Contains("MediType")) e.Row["MediType"] = GetTableValue("Product", "MediType", filter);
+                    if (currTable.Columns.Contains("Production")) e.Row["Production"] = GetTableValue("Product", "Production", filter);
+                    if (currTable.Columns.Contains("Approve")) e.Row["Approve"] = GetTableValue("Product", "Approve", filter);
+                    if (currTable.Columns.Contains("StoreCondition")) e.Row["StoreCondition"] = GetTableValue("Product", "StoreCondition", filter);
+                    if (currTable.Columns.Contains("PackageRef")) e.Row["PackageRef"] = GetTableValue("Product", "PackageRef", filter);
+                    if (currTable.Columns.Contains("Expiration")) e.Row["Expiration"] = GetTableValue("Product", "Expiration", filter);
                 }
                 catch { }
             }
@@ -123,7 +123,7 @@ namespace Business.Sheet
             StorehouseID = StorehouseID.Trim();
             ProductID = ProductID.Trim();
             BatNo = BatNo.Trim();
-            object a = 0;
+            object PrepaidQuantity = 0;
             string sql = "SELECT SUM(OutSheetDetail.Quantity * (CASE IsRed WHEN 1 THEN - 1 ELSE 1 END)) AS Expr1 FROM OutSheetDetail INNER JOIN OutSheet ON OutSheetDetail.SheetID = OutSheet.SheetID";
             sql += " WHERE (OutSheet.IsAcc = 0 AND OutSheet.StorehouseID= '" + StorehouseID.Replace("'", "''") + "'";
             sql += " AND OutSheetDetail.ProductID ='" + ProductID.Replace("'", "''") + "'";
@@ -133,11 +133,11 @@ namespace Business.Sheet
             try
             {
                 System.Object obj = DAP.GetFieldValue(Business.Sys.User.HostName, sql);
-                if (obj == null) return a;
-                a = Convert.ToDecimal(obj);
+                if (obj == null) return PrepaidQuantity;
+                PrepaidQuantity = Convert.ToDecimal(obj);
             }
             catch { }
-            return a;
+            return PrepaidQuantity;
 
         }
 
