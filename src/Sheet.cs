@@ -132,7 +132,7 @@ namespace Business.Sheet
 
             try
             {
-                System.Object obj = DAP.GetFieldValue(Business.Sys.User.HostName, sql);
+                object obj = DAP.GetFieldValue(Business.Sys.User.HostName, sql);
                 if (obj == null) return PrepaidQuantity;
                 PrepaidQuantity = Convert.ToDecimal(obj);
             }
@@ -147,8 +147,7 @@ namespace Business.Sheet
         public string GetStorehouseBatNo(string ProductID, string BatNo)
         {
             object obj = DAP.GetFieldValue(Business.Sys.User.HostName, "GetBatNo(@ProductID, @BatNo)", "@ProductID", ProductID, "@BatNo", BatNo);
-            string ss = obj.ToString();
-            return ss;
+            return obj.ToString();
         }
 
         public object GetBatNoDate(string ProductID, string BatNo, string FieldName)
@@ -372,7 +371,7 @@ namespace Business.Sheet
             StrArray[1] = "StorehouseBatNoBalance;BatNo;ExpiryDate:D;ProductionDate;IsStop";
             foreach (string Str in StrArray )
             {
-                sList = (Str).Split(';');
+                sList = Str.Split(';');
                 ExDateField = "";
                 ProductionDateField = "";
                 StopField = "";
@@ -411,21 +410,21 @@ namespace Business.Sheet
                         sqlUpdate += fieldName + "='" + NewBatNoArry[i].Replace("'", "''") + "',";
                     }
                     //需要修改效期
-                    if (ExDateArry[i].ToString() != "" && ExDateField != "")
+                    if (ExDateArry[i] != "" && ExDateField != "")
                     {
                         if (ExDateType == "D")
                         {
-                            sqlUpdate += ExDateField + "='" + ExDateDatetimeArry[i].ToString().Replace("'", "''") + "',";
+                            sqlUpdate += ExDateField + "='" + ExDateDatetimeArry[i].Replace("'", "''") + "',";
                         }
                         else
                         {
-                            sqlUpdate += ExDateField + "='" + ExDateArry[i].ToString().Replace("'", "''") + "',";
+                            sqlUpdate += ExDateField + "='" + ExDateArry[i].Replace("'", "''") + "',";
                         }
                     }
                     //需要修改生产日期
-                    if (ProductionDateArry[i].ToString() != "" && ProductionDateField != "")
+                    if (ProductionDateArry[i] != "" && ProductionDateField != "")
                     {
-                        sqlUpdate += ProductionDateField + "='" + ProductionDateArry[i].ToString().Replace("'", "''") + "',";
+                        sqlUpdate += ProductionDateField + "='" + ProductionDateArry[i].Replace("'", "''") + "',";
                     }
                     //需要修改是否停用
                     if (StopField != "")
@@ -434,17 +433,17 @@ namespace Business.Sheet
                     }
                     if (sqlUpdate != "")
                     {
-                        sqlUpdate = string.Copy(sqlUpdate.TrimEnd(','));
+                        sqlUpdate = sqlUpdate.TrimEnd(',');
                         sqlUpdate = "update " + tableName + " set " + sqlUpdate + " where ProductID = '" + ProductIDArry[i].Replace("'", "''") + "' and " + fieldName + " = '" + BatNoArry[i].Replace("'", "''") + "';";
                     }
-                    sql = string.Copy(sql + sqlUpdate);
+                    sql += sqlUpdate;
                 }
             }
             if (sql!="")
             {
                 try
                 {
-                    DAP.ExecuteSP(Business.Sys.User.HostName,"BatNoChange","@SheetID",(drv["SheetID"].ToString()));
+                    DAP.ExecuteSP(Business.Sys.User.HostName,"BatNoChange","@SheetID",drv["SheetID"].ToString());
                     DAP.ExecSQL(Business.Sys.User.DataBaseName, sql);
                     drv["IsAcc"]=true;
                    Save(false);
